@@ -5,13 +5,16 @@ It opens a pseudo terminal, links its slave end at the path given (default /dev/
 frames as the board would: STX, LENGTH HIGH, LENGTH LOW, OPCODE, PARA..., CHKSUM HIGH, CHKSUM LOW,
 every 0x02 or 0x10 after the STX sent as 0x10 and the byte with bit 7 set, the CRC16 (0x8005, start
 0xFFFF) over the bytes as they travel. A good frame is answered with a frame of the same opcode and
-printed, SetAllLedsCommand (0x44) as a picture of the LEDs; a bad one gets no answer.
+printed, SetAllLedsCommand (0x44) as a picture of the LEDs; a bad one gets no answer. The answer
+carries the parameters back. Given milliseconds after the path, it comes in two pieces that far apart,
+as from a slow board.
 """
 import os
 import pty
 import select
 import signal
 import sys
+import time
 import tty
 
 STX = 0x02
@@ -56,19 +59,22 @@ def split_frame(raw):
     return None
 
 
-def handle(master, values, raw):
+def handle(master, values, raw, pause):
     opcode, para = values[2], bytes(values[3:-2])
     if crc16(raw) != values[-2] << 8 | values[-1]:
         print('Rahmen verworfen: Prüfsumme falsch')
         return
-    os.write(master, frame(opcode))
+    answer = frame(opcode, para)
+    os.write(master, answer[:3])
+    time.sleep(pause)
+    os.write(master, answer[3:])
     print(f'Befehl 0x{opcode:02X}, Parameter: {para.hex(" ")}')
     if opcode == SET_ALL_LEDS and len(para) == 8:
         for row in range(8):
             print(''.join('#' if para[column] >> row & 1 else '.' for column in range(8)))
 
 
-def serve(master):
+def serve(master, pause):
     raw = b''
     while True:
         if not select.select([master], [], [], 0.3)[0]:
@@ -92,12 +98,13 @@ def serve(master):
             if values[0] << 8 | values[1] == 0:
                 print('Rahmen verworfen: Länge 0')
             else:
-                handle(master, values, raw[:checksum_start])
+                handle(master, values, raw[:checksum_start], pause)
             raw = raw[end:]
 
 
 def main():
     path = sys.argv[1] if len(sys.argv) > 1 else '/dev/ttyUSB0'
+    pause = int(sys.argv[2]) / 1000 if len(sys.argv) > 2 else 0
     sys.stdout.reconfigure(line_buffering=True)
     master, slave = pty.openpty()
     # The slave stays open here too, so reading the master never fails while no program has it.
@@ -108,7 +115,7 @@ def main():
     signal.signal(signal.SIGTERM, lambda *_: sys.exit(0))
     print(f'TORRADOR8x8-Stand-in bereit an {path}')
     try:
-        serve(master)
+        serve(master, pause)
     except KeyboardInterrupt:
         pass
     finally:

@@ -10,7 +10,8 @@ namespace TORRADOR8x8Cube.Tests
 {
     /// <summary>
     /// Starts the board's stand-in from stubs/ on a pseudo terminal and opens it as
-    /// MainWindow.CreateComConnection does. Needs stubs/ptymodem.so preloaded (see README).
+    /// MainWindow.CreateComConnection does. Needs stubs/ptymodem.so preloaded (see README). A pause
+    /// in milliseconds makes the stand-in answer in two pieces that far apart.
     /// </summary>
     public sealed class BoardStandIn : IDisposable
     {
@@ -19,10 +20,10 @@ namespace TORRADOR8x8Cube.Tests
         private readonly List<string> lines = new List<string>();
         private readonly ManualResetEventSlim ready = new ManualResetEventSlim();
 
-        public BoardStandIn()
+        public BoardStandIn(int pause = 0)
         {
             var script = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "stubs", "torrador8x8.py");
-            this.process = new Process { StartInfo = new ProcessStartInfo("python3", $"\"{script}\" \"{this.portName}\"") { UseShellExecute = false, RedirectStandardOutput = true } };
+            this.process = new Process { StartInfo = new ProcessStartInfo("python3", $"\"{script}\" \"{this.portName}\" {pause}") { UseShellExecute = false, RedirectStandardOutput = true } };
             this.process.OutputDataReceived += (sender, e) =>
             {
                 lock (this.lines)

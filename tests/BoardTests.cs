@@ -14,7 +14,7 @@ namespace TORRADOR8x8Cube.Tests
             {
                 var answer = board.Device.SendCommandToDevice(68, new TORRADOR8x8LedMatrix().GetBytes());
 
-                Assert.Empty(answer);
+                Assert.Equal(new byte[8], answer);
                 Assert.Equal(new[] { "Befehl 0x44, Parameter: 00 00 00 00 00 00 00 00" }.Concat(Enumerable.Repeat("........", 8)), board.Output());
             }
         }
@@ -27,6 +27,17 @@ namespace TORRADOR8x8Cube.Tests
                 board.Device.SendCommandToDevice((byte)TORRADOR8x8.Commands.SetPreviewModeCommand, new byte[] { 0x02, 0x10, 0x82, 0x90 });
 
                 Assert.Equal(new[] { "Befehl 0x42, Parameter: 02 10 82 90" }, board.Output());
+            }
+        }
+
+        [Fact]
+        public void AnswerIsReadWholeWhenItComesLateInPiecesAndKeepsAParameterBeforeAZeroChecksumByte()
+        {
+            using (var board = new BoardStandIn(200))
+            {
+                Assert.Equal(new byte[8], board.Device.SendCommandToDevice(68, new TORRADOR8x8LedMatrix().GetBytes()));
+                // The answer to this one ends in the checksum bytes 0x36 0x00.
+                Assert.Equal(new byte[] { 0x28 }, board.Device.SendCommandToDevice((byte)TORRADOR8x8.Commands.SetPreviewModeCommand, new byte[] { 0x28 }));
             }
         }
 

@@ -104,7 +104,7 @@ namespace TORRADOR8x8Cube
             {
                 MessageBox.Show($"FEHLER: {exception.Message}", "Fehler beim Verbinden mit TORRADOR8x8", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 // The connection attempt may already have opened the port and set the device
-                // before the handshake timed out, so close it here to let a retry reopen the same
+                // before the handshake failed, so close it here to let a retry reopen the same
                 // port.
                 this.CloseDeviceConnection();
                 return;
@@ -153,10 +153,11 @@ namespace TORRADOR8x8Cube
             {
                 var matrix = new TORRADOR8x8LedMatrix();
                 // This blank matrix acts as a handshake: a TimeoutException means no TORRADOR8x8
-                // answered within the write or read timeout.
+                // answered within the write or read timeout, the other two that the answer was not
+                // a TORRADOR8x8's.
                 this.device.SendCommandToDevice(68, matrix.GetBytes());
             }
-            catch (TimeoutException)
+            catch (Exception exception) when (exception is TimeoutException || exception is InvalidOperationException || exception is ArgumentOutOfRangeException)
             {
                 throw new IOException($"Mit {portName} ist keine Verbindung zu einem TORRADOR8x8 möglich.");
             }

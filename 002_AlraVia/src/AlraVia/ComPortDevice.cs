@@ -56,14 +56,22 @@ namespace AlraVia
             int count = final.Count;
             this.serialPort.Write(final.ToArray(), 0, count);
 
-            // Gives the device time to answer; the read below takes whatever arrived in the fixed
-            // buffer.
+            // Gives the device time to answer; the reads below go on until the whole reply is in
+            // the fixed buffer, or time out.
             Thread.Sleep(50);
 
             var readAnswer = new byte[200];
-            // Unused buffer bytes stay zero, which ParseReadAnswer relies on when it trims
-            // trailing zeros.
-            this.serialPort.Read(readAnswer, 0, readAnswer.Length);
+            // Unused buffer bytes stay zero; ParseReadAnswer cuts them off by the reply's length.
+            int received = 0;
+            byte[] values;
+            do
+            {
+                received += this.serialPort.Read(readAnswer, received, readAnswer.Length - received);
+                values = this.DeenqSpecialBytes(readAnswer.Take(received).ToArray());
+            }
+            // The length counts opcode plus parameters, which follow the two length bytes and
+            // come before the two CRC bytes.
+            while (received < readAnswer.Length && (values.Length < 2 || values.Length < ((values[0] << 8) | values[1]) + 4));
 
             return ParseReadAnswer(opcode, readAnswer);
         }
@@ -84,7 +92,10 @@ namespace AlraVia
 
             try
             {
-                serialPort.Read(readData, 0, amountToRead + 5);
+                for (int received = 0; received < readData.Length; )
+                {
+                    received += serialPort.Read(readData, received, readData.Length - received);
+                }
 
                 // is there a normal message available?
                 if (readData[0] == 0x2)
@@ -204,11 +215,9 @@ namespace AlraVia
                     opcode.ToString("X2"), returnOpcode.ToString("X2")));
             }
 
-            // remove all 0 bytes at the end of the string
-            while (tempBuffer[tempBuffer.Count - 1] == 0)
-            {
-                tempBuffer.RemoveAt(tempBuffer.Count - 1);
-            }
+            // remove all bytes after the CRC
+            int frameLength = ((tempBuffer[0] << 8) | tempBuffer[1]) + 4;
+            tempBuffer.RemoveRange(frameLength, tempBuffer.Count - frameLength);
 
             // remove CRC
             tempBuffer.RemoveAt(tempBuffer.Count - 1);
