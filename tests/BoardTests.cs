@@ -12,7 +12,7 @@ namespace TORRADOR8x8Cube.Tests
         {
             using (var board = new BoardStandIn())
             {
-                var answer = board.Device.SendCommandToDevice(68, new TORRADOR8x8LedMatrix().GetBytes());
+                var answer = board.Device.SendCommandToDevice((byte)TORRADOR8x8.Commands.SetAllLedsCommand, new TORRADOR8x8LedMatrix().GetBytes());
 
                 Assert.Equal(new byte[8], answer);
                 Assert.Equal(new[] { "Befehl 0x44, Parameter: 00 00 00 00 00 00 00 00" }.Concat(Enumerable.Repeat("........", 8)), board.Output());
@@ -35,7 +35,7 @@ namespace TORRADOR8x8Cube.Tests
         {
             using (var board = new BoardStandIn(200))
             {
-                Assert.Equal(new byte[8], board.Device.SendCommandToDevice(68, new TORRADOR8x8LedMatrix().GetBytes()));
+                Assert.Equal(new byte[8], board.Device.SendCommandToDevice((byte)TORRADOR8x8.Commands.SetAllLedsCommand, new TORRADOR8x8LedMatrix().GetBytes()));
                 // The answer to this one ends in the checksum bytes 0x36 0x00.
                 Assert.Equal(new byte[] { 0x28 }, board.Device.SendCommandToDevice((byte)TORRADOR8x8.Commands.SetPreviewModeCommand, new byte[] { 0x28 }));
             }

@@ -155,7 +155,7 @@ namespace TORRADOR8x8Cube
                 // This blank matrix acts as a handshake: a TimeoutException means no TORRADOR8x8
                 // answered within the write or read timeout, the other two that the answer was not
                 // a TORRADOR8x8's.
-                this.device.SendCommandToDevice(68, matrix.GetBytes());
+                this.device.SendCommandToDevice((byte)TORRADOR8x8.Commands.SetAllLedsCommand, matrix.GetBytes());
             }
             catch (Exception exception) when (exception is TimeoutException || exception is InvalidOperationException || exception is ArgumentOutOfRangeException)
             {

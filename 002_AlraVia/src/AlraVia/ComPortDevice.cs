@@ -58,7 +58,7 @@ namespace AlraVia
 
             // Gives the device time to answer; the reads below go on until the whole reply is in
             // the fixed buffer, or time out.
-            Thread.Sleep(50);
+            Thread.Sleep(TORRADOR8x8.WaitBetweenWriteAndRead);
 
             var readAnswer = new byte[200];
             // Unused buffer bytes stay zero; ParseReadAnswer cuts them off by the reply's length.
@@ -98,7 +98,7 @@ namespace AlraVia
                 }
 
                 // is there a normal message available?
-                if (readData[0] == 0x2)
+                if (readData[0] == STX)
                 {
                     // de-scramble (STX -> 0x10 0x82, ENQ -> 0x10 0x90)
                     readData = this.DeenqSpecialBytes(readData);

@@ -25,8 +25,7 @@ namespace AlraVia
         public static readonly int ReadTimeout = 500;
         public static readonly int WriteTimeout = 500;
         /// <summary>
-        /// Milliseconds; it matches the fixed pause used in ComPortDevice between writing and
-        /// reading.
+        /// Milliseconds; ComPortDevice pauses this long between writing and reading.
         /// </summary>
         public static readonly int WaitBetweenWriteAndRead = 50;
         #endregion

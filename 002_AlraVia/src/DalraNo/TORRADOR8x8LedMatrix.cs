@@ -35,7 +35,7 @@ namespace DalraNo
 
         public byte[] GetBytes()
         {
-            byte[] result = new byte[8];
+            byte[] result = new byte[FieldWidth];
 
             for (int row = 0; row < FieldHeight; row++)
             {
