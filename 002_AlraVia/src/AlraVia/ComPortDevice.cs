@@ -24,7 +24,6 @@ namespace AlraVia
 
         public byte[] SendCommandToDevice(byte opcode, byte[] para)
         {
-            List<byte> buffer = new List<byte>();
             List<byte> messageArray = new List<byte>();
 
             messageArray.Add(opcode);
@@ -33,8 +32,8 @@ namespace AlraVia
             byte[] length = new byte[2];
             // The length counts opcode plus parameters before escaping, e.g. opcode with 8
             // parameter bytes gives 0x00 0x09.
-            length[0] = (byte)((messageArray.ToArray().Length >> 8) & 0xFF);
-            length[1] = (byte)(messageArray.ToArray().Length & 0xFF);
+            length[0] = (byte)((messageArray.Count >> 8) & 0xFF);
+            length[1] = (byte)(messageArray.Count & 0xFF);
 
             // Length and payload are escaped before the checksum, so the CRC covers the bytes as
             // they go on the wire.
@@ -53,8 +52,7 @@ namespace AlraVia
             // The checksum is escaped too, since either CRC byte may equal STX or ENQ.
             final.AddRange(this.EnqSpecialBytes(crc16.CrcBytes));
 
-            int count = final.Count;
-            this.serialPort.Write(final.ToArray(), 0, count);
+            this.serialPort.Write(final.ToArray(), 0, final.Count);
 
             // Gives the device time to answer; the reads below go on until the whole reply is in
             // the fixed buffer, or time out.
@@ -223,7 +221,7 @@ namespace AlraVia
             tempBuffer.RemoveAt(tempBuffer.Count - 1);
             tempBuffer.RemoveAt(tempBuffer.Count - 1);
 
-            // remove STX, length and opcode
+            // remove length and opcode (DeenqSpecialBytes already dropped STX)
             tempBuffer.RemoveAt(2);
             tempBuffer.RemoveAt(1);
             tempBuffer.RemoveAt(0);
