@@ -13,7 +13,7 @@ namespace TORRADOR8x8Cube
     {
         private IContainer components;
         private ComboBox cbCOM;
-        private Label label6;
+        private Label lblCOM;
         private Button btnStartDizeRoll;
         private ComPortDevice device;
 
@@ -34,7 +34,7 @@ namespace TORRADOR8x8Cube
         private void InitializeComponent()
         {
             this.cbCOM = new ComboBox();
-            this.label6 = new Label();
+            this.lblCOM = new Label();
             this.btnStartDizeRoll = new Button();
             this.SuspendLayout();
             // 
@@ -47,15 +47,15 @@ namespace TORRADOR8x8Cube
             this.cbCOM.Size = new Size(159, 21);
             this.cbCOM.TabIndex = 4;
             // 
-            // label6
+            // lblCOM
             // 
-            this.label6.AutoSize = true;
-            this.label6.ForeColor = Color.Black;
-            this.label6.Location = new Point(12, 9);
-            this.label6.Name = "label6";
-            this.label6.Size = new Size(31, 13);
-            this.label6.TabIndex = 3;
-            this.label6.Text = "COM";
+            this.lblCOM.AutoSize = true;
+            this.lblCOM.ForeColor = Color.Black;
+            this.lblCOM.Location = new Point(12, 9);
+            this.lblCOM.Name = "lblCOM";
+            this.lblCOM.Size = new Size(31, 13);
+            this.lblCOM.TabIndex = 3;
+            this.lblCOM.Text = "COM";
             // 
             // btnStartDizeRoll
             // 
@@ -75,7 +75,7 @@ namespace TORRADOR8x8Cube
             this.ClientSize = new Size(342, 62);
             this.Controls.Add(this.btnStartDizeRoll);
             this.Controls.Add(this.cbCOM);
-            this.Controls.Add(this.label6);
+            this.Controls.Add(this.lblCOM);
             this.FormBorderStyle = FormBorderStyle.FixedSingle;
             this.MaximizeBox = false;
             this.Name = "MainWindow";
